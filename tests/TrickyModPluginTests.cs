@@ -70,5 +70,36 @@ namespace TrickyMod.Tests
             Assert.Contains("Coat", skin.meshReplacements[0].mesh.name);
             Assert.Contains("StreetSign", skin.meshReplacements[1].mesh.name);
         }
+
+        [Fact]
+        public void NameTokenReadsTrickyAfterEachLoad()
+        {
+            Start();
+            var language = new Language(new Dictionary<string, string> { ["GARDETIX_SKIN_TRICKYDEF_NAME"] = "Own" });
+            language.LoadStrings();
+            Assert.Equal("Tricky", language.GetString("GARDETIX_SKIN_TRICKYDEF_NAME"));
+            language.LoadStrings();
+            Assert.Equal("Tricky", language.GetString("GARDETIX_SKIN_TRICKYDEF_NAME"));
+        }
+
+        [Fact]
+        public void MaterialsCarryTheGameShader()
+        {
+            var skin = Start().Last();
+            Assert.All(skin.rendererInfos, info => Assert.Same(shader, info.defaultMaterial.shader));
+        }
+
+        [Theory]
+        [InlineData("MercBody", "because \"MercBody\" doesn't exist")]
+        [InlineData("ModelLocator", "doesn't have \"ModelLocator\" component")]
+        [InlineData("ModelSkinController", "doesn't have \"ModelSkinController\" component")]
+        [InlineData("Renderer", "[Warning: TrickyMod] Field causing issue: Renderer Infos")]
+        [InlineData("model", "[Error: TrickyMod] System.NullReferenceException")]
+        public void ErrorIsReportedAndNoSkinAdded(string missing, string report)
+        {
+            var skins = Start(missing);
+            Assert.Contains(report, output.ToString());
+            Assert.DoesNotContain(skins, skin => skin.name == "TrickyDef");
+        }
     }
 }
