@@ -87,7 +87,7 @@ namespace TrickyMod
         private static void AddMercBodyTrickyDefSkin()
         {
             var bodyName = "MercBody";
-            var skinNameToken = "TrickyDef";
+            var skinName = "TrickyDef";
 
             try
             {
@@ -95,7 +95,7 @@ namespace TrickyMod
                 if (!body)
                 {
                     InstanceLogger.LogWarning(
-                        $"Failed to add \"{skinNameToken}\" skin because \"{bodyName}\" doesn't exist");
+                        $"Failed to add \"{skinName}\" skin because \"{bodyName}\" doesn't exist");
                     return;
                 }
 
@@ -103,7 +103,7 @@ namespace TrickyMod
                 if (!modelLocator)
                 {
                     InstanceLogger.LogWarning(
-                        $"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\" because it doesn't have \"ModelLocator\" component");
+                        $"Failed to add \"{skinName}\" skin to \"{bodyName}\" because it doesn't have \"ModelLocator\" component");
                     return;
                 }
 
@@ -114,7 +114,7 @@ namespace TrickyMod
                 if (!skinController)
                 {
                     InstanceLogger.LogWarning(
-                        $"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
+                        $"Failed to add \"{skinName}\" skin to \"{bodyName}\" because it doesn't have \"ModelSkinController\" component");
                     return;
                 }
 
@@ -128,7 +128,7 @@ namespace TrickyMod
                 TryCatchThrow("Icon", () =>
                         skin.icon = assetBundle.LoadAsset<Sprite>(
                         "Assets\\SkinMods\\TrickyMod\\Icons\\TrickyDefIcon.png"));
-                skin.name = skinNameToken;
+                skin.name = skinName;
                 skin.nameToken = "GARDETIX_SKIN_TRICKYDEF_NAME";
                 skin.rootObject = model;
 
@@ -188,13 +188,13 @@ namespace TrickyMod
             }
             catch (FieldException e)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\"");
                 InstanceLogger.LogWarning($"Field causing issue: {e.Message}");
                 InstanceLogger.LogError(e.InnerException);
             }
             catch (Exception e)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{bodyName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{bodyName}\"");
                 InstanceLogger.LogError(e);
             }
         }
